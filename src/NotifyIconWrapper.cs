@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Forms;
-using ReactiveBindingEx;
 using Windows.Devices.Sensors;
 
 namespace DayNightMode
