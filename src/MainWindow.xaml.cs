@@ -27,6 +27,10 @@ namespace DayNightMode
             {
                 ChangeWindowbyCommand();
                 Properties.Settings.Default.PropertyChanged += Settings_PropertyChanged;
+                // Subscribed once the items are in, so only the user's pick is handled, not a
+                // value that the binding brings in (ReceiptCommand's Reload).
+                SensorIndexBox.SourceUpdated += SensorIndexBox_SourceUpdated;
+                KeyboardColorBox.SourceUpdated += KeyboardColorBox_SourceUpdated;
             };
             Closed += (s, e) =>
             {
@@ -80,6 +84,26 @@ namespace DayNightMode
                     MiscFunc.SetKeyboardBacklightRGB(Properties.Settings.Default.CustomRed, Properties.Settings.Default.CustomGreen, Properties.Settings.Default.CustomBlue);
                     break;
             }
+        }
+
+        /// <summary>
+        /// Sets the step that the command "Sensor Max" gives the picked maximum (Min 1, 30 steps).
+        /// </summary>
+        private void SensorIndexBox_SourceUpdated(object sender, System.Windows.Data.DataTransferEventArgs e)
+        {
+            int[] sensorMax = { 10, 50, 100, 150, 200, 250 };
+            Properties.Settings.Default.SensorStep = (sensorMax[Properties.Settings.Default.SensorIndex] - 1) / 30.0;
+        }
+
+        /// <summary>
+        /// Sets the colour that the command "Keyboard" gives the pick: red, green, blue or white.
+        /// </summary>
+        private void KeyboardColorBox_SourceUpdated(object sender, System.Windows.Data.DataTransferEventArgs e)
+        {
+            int color = Properties.Settings.Default.KeyboardColor;
+            Properties.Settings.Default.CustomRed = color == 0 || color == 3 ? 0xFFu : 0u;
+            Properties.Settings.Default.CustomGreen = color == 1 || color == 3 ? 0xFFu : 0u;
+            Properties.Settings.Default.CustomBlue = color == 2 || color == 3 ? 0xFFu : 0u;
         }
 
         private void DefaultButton_Click(object sender, RoutedEventArgs e)
