@@ -83,6 +83,8 @@ namespace DayNightMode
             //now we've got what we need to register our notification for recpetion
             _notificationHandle = RegisterDeviceNotification(Handle,
                 devBroadcastDeviceInterfaceBuffer, 0);
+            //the filter is only read during registration
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
 
             // ディスプレイのオン・オフ監視の設定
             _displayHandle = RegisterPowerSettingNotification(Handle, ref GUID_CONSOLE_DISPLAY_STATE, 0);
@@ -129,8 +131,9 @@ namespace DayNightMode
                 // Arrival and removal events for the registered keyboard interface re-check the
                 // backlight hardware.
                 case WM_DEVICECHANGE:
-                    //if we have a device change message....
-                    if (message.WParam.ToInt32() == PARAMETER_DOCK || message.WParam.ToInt32() == PARAMETER_UNDOCK)
+                    //if we have a device change message for a device interface (the header's second field is its type)....
+                    if ((message.WParam.ToInt32() == PARAMETER_DOCK || message.WParam.ToInt32() == PARAMETER_UNDOCK)
+                        && Marshal.ReadInt32(message.LParam, 4) == DBT_DEVTYP_DEVICEINTERFACE)
                     {
                         Guid deviceGuid;
                         object device;
@@ -142,8 +145,9 @@ namespace DayNightMode
                         //get the guid
                         deviceGuid = deviceInterface.ClassGuid;
 
-                        //if this is a GUID for our HID keyboard....
-                        if (deviceGuid == GUID_DEVINTERFACE_KEYBOARD)
+                        //if this is a GUID for our HID keyboard and the main window exists yet
+                        //(NotifyIconWrapper checks the backlight right after creating it)....
+                        if (deviceGuid == GUID_DEVINTERFACE_KEYBOARD && StaticDefine.Win != null)
                         {
                             // バックライト
                             StaticDefine.Win._bindList.KeybaordBacklight.Value = MiscFunc.CheckKeyboardBacklight();

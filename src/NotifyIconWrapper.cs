@@ -187,6 +187,8 @@ namespace DayNightMode
             // This placeholder interval is replaced by GetFirstInterval before the timer starts in
             // timer mode.
             _timer.Interval = 1;
+            // Ticks run on the UI thread, like every other caller of SwitchDayNight.
+            _timer.SynchronizingObject = _getDevice;
             _timer.Elapsed += TimerCheckEventHandler;
 
             // ReloadSettingWindow is async void. In sensor mode it returns at its first await, so
@@ -436,7 +438,8 @@ namespace DayNightMode
             DayNight? mode = await CheckSensorDayNight();
             if (mode != null)
             {
-                SwitchDayNight((DayNight)mode);
+                // The sensor reports on a pool thread; the switch runs on the UI thread.
+                _getDevice.BeginInvoke(new Action(() => SwitchDayNight((DayNight)mode)));
             }
         }
 
